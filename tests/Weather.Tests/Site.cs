@@ -28,17 +28,25 @@ public sealed class Site : IDisposable
         start.Environment["RUN_DIR"] = _run;
         _host = Process.Start(start)!;
 
-        using var client = new HttpClient { Timeout = TimeSpan.FromSeconds(60) };
-        for (var until = DateTime.Now.AddMinutes(4); ; Thread.Sleep(1000))
+        try
         {
-            Assert.False(_host.HasExited, "example/start.sh ended");
-            Assert.True(DateTime.Now < until, "the example site did not answer");
-            try
+            using var client = new HttpClient { Timeout = TimeSpan.FromSeconds(60) };
+            for (var until = DateTime.Now.AddMinutes(4); ; Thread.Sleep(1000))
             {
-                if (client.GetAsync(Address + "Default.aspx").Result.IsSuccessStatusCode)
-                    break;
+                Assert.False(_host.HasExited, "example/start.sh ended");
+                Assert.True(DateTime.Now < until, "the example site did not answer");
+                try
+                {
+                    if (client.GetAsync(Address + "Default.aspx").Result.IsSuccessStatusCode)
+                        break;
+                }
+                catch (AggregateException) { }
             }
-            catch (AggregateException) { }
+        }
+        catch
+        {
+            Dispose();
+            throw;
         }
     }
 
