@@ -510,7 +510,8 @@ namespace Velrorix.Web.UI
                     Skin, HttpUtility.HtmlEncode(todayInfo.Description));
 
                 // Formatted in two stages. Skin is filled in now and a literal "{0}" is left for
-                // each property, e.g. "...class=\"BlueVelrorixWcCurrentProperties\">{0}".
+                // the first property, e.g. "...class=\"BlueVelrorixWcCurrentProperties\">{0}".
+                // Later properties follow it in the same row.
                 string propTemplate = string.Format("<tr><td colspan='2'><div class=\"{0}VelrorixWcCurrentProperties\">{1}",
                     Skin, "{0}");
 
@@ -522,7 +523,7 @@ namespace Velrorix.Web.UI
                 if (this.ShowWindChill)
                 {
                     bldWeatherLabel = BuildWeatherLabel("Feels Like", todayInfo.WindChill);
-                    retVal.AppendFormat(propTemplate, String.Format("{0}&deg;<br />", bldWeatherLabel));
+                    retVal.AppendFormat(propertiesExist ? "{0}" : propTemplate, String.Format("{0}&deg;<br />", bldWeatherLabel));
                     propertiesExist = true;
                 }
 
@@ -530,21 +531,21 @@ namespace Velrorix.Web.UI
                 {
                     bldWeatherLabel = BuildWeatherLabel("Wind",
                         string.Format("{0} {1}{2}", todayInfo.Wind.Direction, todayInfo.Wind.Speed, todayInfo.Units.Speed));
-                    retVal.AppendFormat(propTemplate, String.Format("{0}<br />", bldWeatherLabel));
+                    retVal.AppendFormat(propertiesExist ? "{0}" : propTemplate, String.Format("{0}<br />", bldWeatherLabel));
                     propertiesExist = true;
                 }
 
                 if (this.ShowDewpoint)
                 {
                     bldWeatherLabel = BuildWeatherLabel("Dewpoint", todayInfo.Dewpoint);
-                    retVal.AppendFormat(propTemplate, String.Format("{0}&deg;<br />", bldWeatherLabel));
+                    retVal.AppendFormat(propertiesExist ? "{0}" : propTemplate, String.Format("{0}&deg;<br />", bldWeatherLabel));
                     propertiesExist = true;
                 }
 
                 if (this.ShowHumidity)
                 {
                     bldWeatherLabel = BuildWeatherLabel("Humidity", todayInfo.Humidity);
-                    retVal.AppendFormat(propTemplate, String.Format("{0}%<br />", bldWeatherLabel));
+                    retVal.AppendFormat(propertiesExist ? "{0}" : propTemplate, String.Format("{0}%<br />", bldWeatherLabel));
                     propertiesExist = true;
                 }
 
@@ -552,14 +553,14 @@ namespace Velrorix.Web.UI
                 {
                     bldWeatherLabel = BuildWeatherLabel("UV Index",
                         string.Format("{0} ({1})", todayInfo.UV.Index, todayInfo.UV.Description));
-                    retVal.AppendFormat(propTemplate, String.Format("{0}<br />", bldWeatherLabel));
+                    retVal.AppendFormat(propertiesExist ? "{0}" : propTemplate, String.Format("{0}<br />", bldWeatherLabel));
                     propertiesExist = true;
                 }
 
                 if (this.ShowVisibility)
                 {
                     bldWeatherLabel = BuildWeatherLabel("Visibility", todayInfo.Visibility);
-                    retVal.AppendFormat(propTemplate, String.Format("{0}{1}<br />", bldWeatherLabel, HttpUtility.HtmlEncode(todayInfo.Units.Distance)));
+                    retVal.AppendFormat(propertiesExist ? "{0}" : propTemplate, String.Format("{0}{1}<br />", bldWeatherLabel, HttpUtility.HtmlEncode(todayInfo.Units.Distance)));
                     propertiesExist = true;
                 }
 
@@ -567,7 +568,7 @@ namespace Velrorix.Web.UI
                 {
                     bldWeatherLabel = BuildWeatherLabel("Pressure",
                         string.Format("{0}{1} and {2}", todayInfo.Barometer.Reading, todayInfo.Units.Pressure, todayInfo.Barometer.Direction));
-                    retVal.AppendFormat(propTemplate, String.Format("{0}<br />", bldWeatherLabel));
+                    retVal.AppendFormat(propertiesExist ? "{0}" : propTemplate, String.Format("{0}<br />", bldWeatherLabel));
                     propertiesExist = true;
                 }
 
@@ -577,7 +578,7 @@ namespace Velrorix.Web.UI
                 {
                     bldWeatherLabel = BuildWeatherLabel("Chance for precipitation",
                         GetChanceForPrecipitation(xmlDoc, todayInfo.LocalTime).ToString());
-                    retVal.AppendFormat(propTemplate, String.Format("{0}%", bldWeatherLabel));
+                    retVal.AppendFormat(propertiesExist ? "{0}" : propTemplate, String.Format("{0}%", bldWeatherLabel));
                     propertiesExist = true;
                 }
 
@@ -791,15 +792,16 @@ namespace Velrorix.Web.UI
 
                 XmlNode resutNode = xmlDoc.SelectSingleNode("/search");
 
-                if (resutNode.ChildNodes.Count > 0)
+                if (resutNode != null && resutNode.ChildNodes.Count > 0)
                 {
                     LocationDetail result;
                     foreach (XmlNode locationNode in resutNode.ChildNodes)
                     {
                         result = new LocationDetail();
                         // The id is read from the first attribute whatever its name. Entries
-                        // without an id are not listed.
-                        result.LocationId = locationNode.Attributes.Item(0).InnerText;
+                        // without an id, or without attributes, are not listed.
+                        XmlNode idAttribute = locationNode.Attributes == null ? null : locationNode.Attributes.Item(0);
+                        result.LocationId = idAttribute == null ? null : idAttribute.InnerText;
                         result.LocationName = locationNode.InnerText;
                         if (!String.IsNullOrEmpty(result.LocationId))
                             results.Add(result);
@@ -913,20 +915,22 @@ namespace Velrorix.Web.UI
                     {
                         if (EnableCaching)
                         {
-                            // The key is location and units, e.g. "72745-Metric". It leaves out
-                            // the day count and credentials, so controls in one application that
-                            // differ only in those share an entry.
-                            if (HttpContext.Current.Cache[string.Format("{0}-{1}", LocationId, DisplayUnits)] == null)
+                            // The key is location, units and day count, e.g. "72745-Metric-5".
+                            // It leaves out the credentials, so controls in one application that
+                            // differ only in those share an entry. The entry is read once, so one
+                            // that expires meanwhile is fetched again.
+                            XmlDocument cachedDoc = HttpContext.Current.Cache[string.Format("{0}-{1}-{2}", LocationId, DisplayUnits, ForecastDaysToDisplay)] as XmlDocument;
+                            if (cachedDoc == null)
                             {
                                 xmlDoc.Load(weatherUri.ToString());
                                 // The entry expires 25 minutes after it is stored, however often
                                 // it is read. The same XmlDocument instance is then returned to
                                 // every request that reads it.
-                                HttpContext.Current.Cache.Insert(string.Format("{0}-{1}", LocationId, DisplayUnits), xmlDoc, null, DateTime.Now.AddMinutes(25), System.Web.Caching.Cache.NoSlidingExpiration);
+                                HttpContext.Current.Cache.Insert(string.Format("{0}-{1}-{2}", LocationId, DisplayUnits, ForecastDaysToDisplay), xmlDoc, null, DateTime.Now.AddMinutes(25), System.Web.Caching.Cache.NoSlidingExpiration);
                             }
                             else
                             {
-                                xmlDoc = HttpContext.Current.Cache[string.Format("{0}-{1}", LocationId, DisplayUnits)] as XmlDocument;
+                                xmlDoc = cachedDoc;
                             }
                         }
                         else

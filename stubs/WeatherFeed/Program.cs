@@ -75,10 +75,12 @@ app.MapGet("/weather/local/{id}", (string id, string? dayf, string? unit) =>
                 Part(day, "d"), Part(day, "n"))))));
 });
 
-// Every location whose name holds the text, case aside, with its id as the first attribute.
-app.MapGet("/search/search", (string? where) =>
-    Xml(new XElement("search", new XAttribute("ver", "3.0"), data.Elements("loc")
-        .Where(l => ((string)l.Attribute("dnam")!).Contains(where ?? "", StringComparison.OrdinalIgnoreCase))
+// Every location whose name holds the text, case aside, with its id as the first attribute. A
+// blank text is refused with an error document.
+app.MapGet("/search/search", (string? where) => string.IsNullOrWhiteSpace(where)
+    ? Xml(new XElement("error", new XElement("err", new XAttribute("type", "1"), "No search text provided.")))
+    : Xml(new XElement("search", new XAttribute("ver", "3.0"), data.Elements("loc")
+        .Where(l => ((string)l.Attribute("dnam")!).Contains(where, StringComparison.OrdinalIgnoreCase))
         .Select(l => new XElement("loc", new XAttribute("id", (string)l.Attribute("id")!), new XAttribute("type", "1"), (string?)l.Attribute("dnam"))))));
 
 app.Run();

@@ -140,7 +140,7 @@ public class WeatherPageTests : IClassFixture<Site>
     }
 
     [Fact]
-    public void EmptySearchDoesNothing()
+    public void EmptySearchDoesNothingAndARefusedOneShowsNoResults()
     {
         var browser = new Browser();
         browser.Open("Default.aspx");
@@ -148,6 +148,12 @@ public class WeatherPageTests : IClassFixture<Site>
         string html = browser.PostBack(("Weather1$txtSearch", ""), ("Weather1$btnSearch", "Go"));
 
         Assert.Equal(searches, FeedRequestsFor("/search/search"));
+        Assert.Contains("Weather in Lowell, AR (72745)", html);
+        Assert.Equal("", ResultLinks(html));
+
+        // The feed answers a blank text with an error document, which holds no search root.
+        html = browser.PostBack(("Weather1$txtSearch", " "), ("Weather1$btnSearch", "Go"));
+        Assert.Equal(searches + 1, FeedRequestsFor("/search/search"));
         Assert.Contains("Weather in Lowell, AR (72745)", html);
         Assert.Equal("", ResultLinks(html));
     }
