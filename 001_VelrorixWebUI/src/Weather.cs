@@ -919,14 +919,15 @@ namespace Velrorix.Web.UI
                             // It leaves out the credentials, so controls in one application that
                             // differ only in those share an entry. The entry is read once, so one
                             // that expires meanwhile is fetched again.
-                            XmlDocument cachedDoc = HttpContext.Current.Cache[string.Format("{0}-{1}-{2}", LocationId, DisplayUnits, ForecastDaysToDisplay)] as XmlDocument;
+                            string cacheKey = string.Format("{0}-{1}-{2}", LocationId, DisplayUnits, ForecastDaysToDisplay);
+                            XmlDocument cachedDoc = HttpContext.Current.Cache[cacheKey] as XmlDocument;
                             if (cachedDoc == null)
                             {
                                 xmlDoc.Load(weatherUri.ToString());
                                 // The entry expires 25 minutes after it is stored, however often
                                 // it is read. The same XmlDocument instance is then returned to
                                 // every request that reads it.
-                                HttpContext.Current.Cache.Insert(string.Format("{0}-{1}-{2}", LocationId, DisplayUnits, ForecastDaysToDisplay), xmlDoc, null, DateTime.Now.AddMinutes(25), System.Web.Caching.Cache.NoSlidingExpiration);
+                                HttpContext.Current.Cache.Insert(cacheKey, xmlDoc, null, DateTime.Now.AddMinutes(25), System.Web.Caching.Cache.NoSlidingExpiration);
                             }
                             else
                             {
