@@ -10,7 +10,7 @@ root=$(cd "$(dirname "$0")/.." && pwd)
 site=$(cd "${1:-$root/example}" && pwd)
 run=${RUN_DIR:-$(mktemp -d)}
 
-dotnet build "$root/001_VelrorixWebUI" -o "$site/bin" -nologo -v q
+dotnet build "$root/Velrorix.Web.UI.Weather" -o "$site/bin" -nologo -v q
 dotnet build "$root/stubs/WeatherFeed" -nologo -v q
 
 pids=()
