@@ -1,5 +1,3 @@
-using Velrorix.Web.UI;
-
 namespace Velrorix.Web.UI
 {
     /// <summary>
