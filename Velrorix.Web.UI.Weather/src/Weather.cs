@@ -13,7 +13,7 @@ namespace Velrorix.Web.UI
     /// The designer replaces {0} with the registered tag prefix when the control is dropped from
     /// the toolbox.
     /// </summary>
-    [ToolboxData("<{0}:Weather runat=\"server\"></{0}:Weather>"), ]
+    [ToolboxData("<{0}:Weather runat=\"server\"></{0}:Weather>")]
     public class Weather : CompositeControl
     {
         #region Constants
@@ -460,9 +460,8 @@ namespace Velrorix.Web.UI
         /// <summary>
         /// Any size not listed falls back to the Small folder.
         /// </summary>
-        private static string GetImgFolder(ImageSize ImageSize)
+        private static string GetImgFolder(ImageSize size)
         {
-            ImageSize size = ImageSize;
             switch (size)
             {
                 case ImageSize.Small:
@@ -577,7 +576,7 @@ namespace Velrorix.Web.UI
                 if (this.ShowChanceForPrecipitation)
                 {
                     bldWeatherLabel = BuildWeatherLabel("Chance for precipitation",
-                        GetChanceForPrecipitation(xmlDoc, todayInfo.LocalTime).ToString());
+                        GetChanceForPrecipitation(xmlDoc, todayInfo.LocalTime));
                     retVal.AppendFormat(propertiesExist ? "{0}" : propTemplate, String.Format("{0}%", bldWeatherLabel));
                     propertiesExist = true;
                 }
@@ -587,7 +586,7 @@ namespace Velrorix.Web.UI
 
                 if (this.ShowForecast)
                 {
-                    string forecast = GetForecast(xmlDoc, todayInfo.LocalTime.ToString());
+                    string forecast = GetForecast(xmlDoc, todayInfo.LocalTime);
                     retVal.AppendFormat("<tr><td colspan='2' align='center'>{0}</td></tr>", forecast);
                 }
 
@@ -758,10 +757,9 @@ namespace Velrorix.Web.UI
         {
             // After 2:00pm, use the evening part of today's forecast
             int part = GetDayPartToShow(LocalTime);
-            string dayPart = Forecast.getDayChar(part).ToString();
 
-            string xPath = string.Format("/weather/dayf/day[@d=\"0\"]/part[@p=\"{0}\"]/ppcp", dayPart);
-            return XmlParser.GetNodeText(xmlDoc, xPath.ToString());
+            string xPath = string.Format("/weather/dayf/day[@d=\"0\"]/part[@p=\"{0}\"]/ppcp", Forecast.getDayChar(part));
+            return XmlParser.GetNodeText(xmlDoc, xPath);
 
         }
 
@@ -911,7 +909,7 @@ namespace Velrorix.Web.UI
                     XmlDocument xmlDoc = new XmlDocument();
                     xmlDoc.XmlResolver = null;
 
-                    if ((HttpContext.Current != null))
+                    if (HttpContext.Current != null)
                     {
                         if (EnableCaching)
                         {
