@@ -19,8 +19,8 @@ namespace Velrorix.Web.UI
         public Forecast(XmlDocument xmlDoc, int day)
         {
             string segment = string.Format("/weather/dayf/day[@d=\"{0}\"]", day);
-            ForecastDate = XmlParser.GetNodeAttributes(xmlDoc, segment, "dt");
-            ForecastDay = XmlParser.GetNodeAttributes(xmlDoc, segment, "t");
+            ForecastDate = XmlParser.GetNodeAttribute(xmlDoc, segment, "dt");
+            ForecastDay = XmlParser.GetNodeAttribute(xmlDoc, segment, "t");
             // Needs a day name of at least three letters: "Tuesday" gives "Tue", and a shorter
             // name throws.
             ForecastShortDay = !string.IsNullOrEmpty(ForecastDay) ? ForecastDay.Substring(0, 3) : string.Empty;
@@ -38,7 +38,7 @@ namespace Velrorix.Web.UI
         /// 0 gives 'd' and any other value gives 'n', matching the p attribute of part nodes and
         /// DayPart.Day as 0.
         /// </summary>
-        public static char getDayChar(int dayPartToShow)
+        public static char GetDayChar(int dayPartToShow)
         {
             if (dayPartToShow == 0) { return 'd'; }
             

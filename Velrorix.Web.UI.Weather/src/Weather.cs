@@ -601,11 +601,11 @@ namespace Velrorix.Web.UI
         /// or later. "3:15 PM" gives 1, while "1:30 PM" and "11:00 AM" give 0. The text is parsed
         /// with the current culture, so text that contains "P" but cannot be parsed throws.
         /// </summary>
-        private static int GetDayPartToShow(string LocalTime)
+        private static int GetDayPartToShow(string localTime)
         {
             // After 2:00pm, display the evening weather in the forecast
-            if (LocalTime.IndexOf("P") > -1)
-                if (DateTime.Parse(LocalTime).Hour >= 14)
+            if (localTime.IndexOf("P") > -1)
+                if (DateTime.Parse(localTime).Hour >= 14)
                     return 1;
 
             // Else display the day weather in the forecast
@@ -617,7 +617,7 @@ namespace Velrorix.Web.UI
         /// cell per forecast day. Row classes end in the row index, e.g.
         /// "BlueVelrorixWcForecastRow2" for the highs.
         /// </summary>
-        private string GetForecast(XmlDocument xmlDoc, string LocalTime)
+        private string GetForecast(XmlDocument xmlDoc, string localTime)
         {
             StringBuilder retVal = new StringBuilder();
 
@@ -634,7 +634,7 @@ namespace Velrorix.Web.UI
                     // Only the first forecast day may switch to its night part. Later days always
                     // show the day part.
                     if (j == 0)
-                        part = GetDayPartToShow(LocalTime);
+                        part = GetDayPartToShow(localTime);
                     else
                         part = 0;
 
@@ -753,12 +753,12 @@ namespace Velrorix.Web.UI
         /// Returns the text of today's precipitation node for the chosen part, exactly as
         /// XmlParser.GetNodeText gives it.
         /// </summary>
-        private static string GetChanceForPrecipitation(XmlDocument xmlDoc, string LocalTime)
+        private static string GetChanceForPrecipitation(XmlDocument xmlDoc, string localTime)
         {
             // After 2:00pm, use the evening part of today's forecast
-            int part = GetDayPartToShow(LocalTime);
+            int part = GetDayPartToShow(localTime);
 
-            string xPath = string.Format("/weather/dayf/day[@d=\"0\"]/part[@p=\"{0}\"]/ppcp", Forecast.getDayChar(part));
+            string xPath = string.Format("/weather/dayf/day[@d=\"0\"]/part[@p=\"{0}\"]/ppcp", Forecast.GetDayChar(part));
             return XmlParser.GetNodeText(xmlDoc, xPath);
 
         }
@@ -776,24 +776,24 @@ namespace Velrorix.Web.UI
         /// Empty input does nothing and leaves earlier results in the session. Network or parse
         /// errors from Load are not caught here and reach the click handler.
         /// </summary>
-        private void PerformLocationSearch(string LocSearch)
+        private void PerformLocationSearch(string locSearch)
         {
-            if (!string.IsNullOrEmpty(LocSearch))
+            if (!string.IsNullOrEmpty(locSearch))
             {
                 List<LocationDetail> results = new List<LocationDetail>();
                 XmlDocument xmlDoc = new XmlDocument();
                 // With no resolver, the parser does not fetch DTDs or external entities named in
                 // the response.
                 xmlDoc.XmlResolver = null;
-                Uri queryUri = new Uri(string.Format("http://xoap.weather.com/search/search?where={0}", HttpUtility.UrlEncode(LocSearch)), UriKind.Absolute);
+                Uri queryUri = new Uri(string.Format("http://xoap.weather.com/search/search?where={0}", HttpUtility.UrlEncode(locSearch)), UriKind.Absolute);
                 xmlDoc.Load(queryUri.ToString());
 
-                XmlNode resutNode = xmlDoc.SelectSingleNode("/search");
+                XmlNode resultsNode = xmlDoc.SelectSingleNode("/search");
 
-                if (resutNode != null && resutNode.ChildNodes.Count > 0)
+                if (resultsNode != null && resultsNode.ChildNodes.Count > 0)
                 {
                     LocationDetail result;
-                    foreach (XmlNode locationNode in resutNode.ChildNodes)
+                    foreach (XmlNode locationNode in resultsNode.ChildNodes)
                     {
                         result = new LocationDetail();
                         // The id is read from the first attribute whatever its name. Entries
@@ -806,7 +806,7 @@ namespace Velrorix.Web.UI
 
                         // With exactly one match, the location is switched at once, so no result
                         // links are needed.
-                        if (resutNode.ChildNodes.Count == 1)
+                        if (resultsNode.ChildNodes.Count == 1)
                             this.LocationId = result.LocationId;
                     }
                 }

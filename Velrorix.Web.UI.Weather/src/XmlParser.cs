@@ -19,11 +19,11 @@ namespace Velrorix.Web.UI
         /// <summary>
         /// Returns empty only when the node is missing; a found node must carry the attribute.
         /// </summary>
-        public static string GetNodeAttributes(XmlDocument xmlDoc, string xPathQuery, string Attribute)
+        public static string GetNodeAttribute(XmlDocument xmlDoc, string xPathQuery, string attribute)
         {
             XmlNode node = xmlDoc.SelectSingleNode(xPathQuery);
 
-            return node != null ? node.Attributes.GetNamedItem(Attribute).InnerText : string.Empty;
+            return node != null ? node.Attributes.GetNamedItem(attribute).InnerText : string.Empty;
         }
     }
 }
