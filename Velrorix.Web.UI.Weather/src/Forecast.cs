@@ -35,12 +35,11 @@ namespace Velrorix.Web.UI
         }
 
         /// <summary>
-        /// 0 gives 'd' and any other value gives 'n', matching the p attribute of part nodes and
-        /// DayPart.Day as 0.
+        /// Day gives 'd' and Night gives 'n', matching the p attribute of part nodes.
         /// </summary>
-        public static char GetDayChar(int dayPartToShow)
+        public static char GetDayChar(DayPart dayPartToShow)
         {
-            if (dayPartToShow == 0) { return 'd'; }
+            if (dayPartToShow == DayPart.Day) { return 'd'; }
             
             return 'n';
         }

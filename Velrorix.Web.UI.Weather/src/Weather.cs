@@ -597,19 +597,19 @@ namespace Velrorix.Web.UI
         }
 
         /// <summary>
-        /// Returns 1 (night part) only when the time text contains "P" and parses to an hour of 14
-        /// or later. "3:15 PM" gives 1, while "1:30 PM" and "11:00 AM" give 0. The text is parsed
-        /// with the current culture, so text that contains "P" but cannot be parsed throws.
+        /// Returns Night only when the time text contains "P" and parses to an hour of 14 or
+        /// later. "3:15 PM" gives Night, while "1:30 PM" and "11:00 AM" give Day. The text is
+        /// parsed with the current culture, so text that contains "P" but cannot be parsed throws.
         /// </summary>
-        private static int GetDayPartToShow(string localTime)
+        private static DayPart GetDayPartToShow(string localTime)
         {
             // After 2:00pm, display the evening weather in the forecast
             if (localTime.IndexOf("P") > -1)
                 if (DateTime.Parse(localTime).Hour >= 14)
-                    return 1;
+                    return DayPart.Night;
 
             // Else display the day weather in the forecast
-            return 0;
+            return DayPart.Day;
         }
 
         /// <summary>
@@ -623,7 +623,7 @@ namespace Velrorix.Web.UI
 
             retVal.AppendFormat("<table class=\"{0}VelrorixWcForecastTable\">", Skin);
 
-            int part = 0;
+            DayPart part = DayPart.Day;
 
             for (int i = 0; i < 4; i++)
             {
@@ -636,7 +636,7 @@ namespace Velrorix.Web.UI
                     if (j == 0)
                         part = GetDayPartToShow(localTime);
                     else
-                        part = 0;
+                        part = DayPart.Day;
 
                     Forecast dayForecast = new Forecast(xmlDoc, j);
                     string weatherDetail;
@@ -655,7 +655,7 @@ namespace Velrorix.Web.UI
                         case 1:
                             string detailsIcon;
 
-                            if (part == 0)
+                            if (part == DayPart.Day)
                             {
                                 detailsIcon = dayForecast.DayDetails.Icon;
 
@@ -756,7 +756,7 @@ namespace Velrorix.Web.UI
         private static string GetChanceForPrecipitation(XmlDocument xmlDoc, string localTime)
         {
             // After 2:00pm, use the evening part of today's forecast
-            int part = GetDayPartToShow(localTime);
+            DayPart part = GetDayPartToShow(localTime);
 
             string xPath = string.Format("/weather/dayf/day[@d=\"0\"]/part[@p=\"{0}\"]/ppcp", Forecast.GetDayChar(part));
             return XmlParser.GetNodeText(xmlDoc, xPath);
