@@ -54,8 +54,6 @@ namespace Velrorix.Web.UI
             Wind.Speed = XmlParser.GetNodeText(xmlDoc, "/weather/cc/wind/s");
             Moon.Description = XmlParser.GetNodeText(xmlDoc, "/weather/cc/moon/t");
             Moon.Icon = XmlParser.GetNodeText(xmlDoc, "/weather/cc/moon/icon");
-            Barometer.Reading = XmlParser.GetNodeText(xmlDoc, "/weather/cc/bar/r");
-            Barometer.Direction = XmlParser.GetNodeText(xmlDoc, "/weather/cc/bar/d");            
         }
 
         public string Locale { get; set; }
