@@ -949,9 +949,7 @@ namespace Velrorix.Web.UI
                     this.btnSearch.RenderControl(writer);
                     this.phSearchResults.RenderControl(writer);
 
-                    // The non-short-circuit | gives the same result as || here, because both
-                    // operands are plain property reads.
-                    if (this.ShowLinks | this.ShowTwcLogo)
+                    if (this.ShowLinks || this.ShowTwcLogo)
                     {
                         writer.Write(string.Format("<hr><table class=\"{0}VelrorixWcFooter\"><tr><td>", Skin));
                         if (this.ShowLinks)
